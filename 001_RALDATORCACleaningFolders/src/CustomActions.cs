@@ -61,8 +61,9 @@ namespace RALDATOR.CA.CleaningFolders
                         title = @"Delete the directory";
                     }
                     // The installer window is the owner so the dialog stays in front of it rather
-                    // than behind it.
-                    DialogResult dr = MessageBox.Show(new WindowWrapper(GetWndHandle(session)), messg, title , MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+                    // than behind it; with no installer window found, the dialog has no owner.
+                    IntPtr hwnd = GetWndHandle(session);
+                    DialogResult dr = MessageBox.Show(hwnd == IntPtr.Zero ? null : new WindowWrapper(hwnd), messg, title , MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                     if (dr == DialogResult.Yes)
                     {
                         if (Directory.Exists(directoryPath))

@@ -4,8 +4,8 @@ using System.Windows.Forms;
 namespace RALDATOR.CA.CleaningFolders
 {
     /// <summary>
-    /// Wraps a raw window handle so it can serve as the owner of a MessageBox; the handle may be
-    /// IntPtr.Zero when no installer window was found.
+    /// Wraps the raw handle of a found installer window so it can serve as the owner of a
+    /// MessageBox.
     /// </summary>
     public class WindowWrapper : IWin32Window
     {
