@@ -43,6 +43,14 @@ namespace RALDATOR.Tests
         }
 
         [Fact]
+        public void AddPassesOverCommentsAndGroupsWithoutApplications()
+        {
+            WriteKit(18, "<Config>\n  <Groups>\n    <!-- groups -->\n    <Group name=\"Tools\" />\n    <Group name=\"Apps\">\n      <Application id=\"Other\" />\n    </Group>\n  </Groups>\n</Config>\n");
+            Assert.Equal(ActionResult.Success, CustomActions.AddPluginToKitFiles(new Session()));
+            Assert.Single(LoadKit(18).SelectNodes("//Group[@name='Apps']" + Entry));
+        }
+
+        [Fact]
         public void AddSkipsVersionWithoutConfig()
         {
             WriteKit(19, Config);

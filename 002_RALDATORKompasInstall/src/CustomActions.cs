@@ -91,9 +91,10 @@ namespace RALDATOR.KompasInstall
             // no new entry.
             if (xGroups == null) return;
 
-            // The entry is appended inside whatever node comes first under Groups, not after a
-            // chosen group.
-            var xApp = xGroups.FirstChild;
+            // The entry goes into the first group that already holds an Application element, else
+            // into the first group; comments and text under Groups are passed over.
+            var xApp = xGroups.ChildNodes.OfType<XmlElement>().FirstOrDefault(x => x.ChildNodes.OfType<XmlElement>().Any(c => c.Name == "Application"))
+                ?? xGroups.ChildNodes.OfType<XmlElement>().FirstOrDefault();
             if (xApp == null) return;
 
             XmlDocumentFragment xdoc2 = xDoc.CreateDocumentFragment();
