@@ -103,12 +103,12 @@ namespace RALDATOR.CA.CleaningFolders
                     {
                         try
                         {
-                            string planPath = System.IO.Path.Combine(item, cad);
-                            if (Directory.Exists(planPath))
+                            string cadPath = System.IO.Path.Combine(item, cad);
+                            if (Directory.Exists(cadPath))
                             {
                                 // Only the current Cad's subfolder is removed, so settings for
                                 // other CAD hosts survive.
-                                Directory.Delete(planPath, true); //удаление дирректории с продуктом
+                                Directory.Delete(cadPath, true); //удаление дирректории с продуктом
                             }
                             // The parent folder is removed only when no other Cad subfolders
                             // remain; loose files in it make Directory.Delete throw, which is

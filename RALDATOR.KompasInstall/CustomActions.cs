@@ -93,15 +93,15 @@ namespace RALDATOR.KompasInstall
 
             // The entry goes into the first group that already holds an Application element, else
             // into the first group; comments and text under Groups are passed over.
-            var xApp = xGroups.ChildNodes.OfType<XmlElement>().FirstOrDefault(x => x.ChildNodes.OfType<XmlElement>().Any(c => c.Name == "Application"))
+            var xAppGroup = xGroups.ChildNodes.OfType<XmlElement>().FirstOrDefault(x => x.ChildNodes.OfType<XmlElement>().Any(c => c.Name == "Application"))
                 ?? xGroups.ChildNodes.OfType<XmlElement>().FirstOrDefault();
-            if (xApp == null) return;
+            if (xAppGroup == null) return;
 
-            XmlDocumentFragment xdoc2 = xDoc.CreateDocumentFragment();
+            XmlDocumentFragment xPlugin = xDoc.CreateDocumentFragment();
             // Parsing into a fragment turns the string into real nodes owned by this document, so
             // AppendChild accepts them.
-            xdoc2.InnerXml = PLUGIN_STR;
-            xApp.AppendChild(xdoc2);
+            xPlugin.InnerXml = PLUGIN_STR;
+            xAppGroup.AppendChild(xPlugin);
 
             xDoc.Save(filePath);
         }
@@ -153,12 +153,12 @@ namespace RALDATOR.KompasInstall
 
             // Targets the first group that already holds an Application element, rather than
             // simply the first child.
-            var xApp = xGroups.ChildNodes.OfType<XmlElement>().FirstOrDefault(x => x.ChildNodes.OfType<XmlElement>().Any(c => c.Name == "Application"));
-            if (xApp == null) return;
+            var xAppGroup = xGroups.ChildNodes.OfType<XmlElement>().FirstOrDefault(x => x.ChildNodes.OfType<XmlElement>().Any(c => c.Name == "Application"));
+            if (xAppGroup == null) return;
 
-            XmlDocumentFragment xdoc2 = xDoc.CreateDocumentFragment();
-            xdoc2.InnerXml = PLUGIN_STR;
-            xApp.AppendChild(xdoc2);
+            XmlDocumentFragment xPlugin = xDoc.CreateDocumentFragment();
+            xPlugin.InnerXml = PLUGIN_STR;
+            xAppGroup.AppendChild(xPlugin);
 
             xDoc.Save(filePath);
         }
