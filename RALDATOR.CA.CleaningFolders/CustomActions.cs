@@ -176,8 +176,7 @@ namespace RALDATOR.CA.CleaningFolders
                 xmlDocument.Load(fileName);
                 using (StringReader read = new StringReader(xmlDocument.OuterXml))
                 {
-                    Type outType = typeof(T);
-                    XmlSerializer serializer = new XmlSerializer(outType);
+                    XmlSerializer serializer = new XmlSerializer(typeof(T));
                     using (XmlReader reader = new XmlTextReader(read) { XmlResolver = null })
                     {
                         objectOut = (T)serializer.Deserialize(reader);
